@@ -48,9 +48,10 @@ namespace AzurePolicyExplorer
         {
             ClickAnimator.ClickAnimation(btnAdd, 0.95).Begin();
 
-            // Validation errors are written into the text boxes themselves, so a second click
-            // checks the message text (e.g. 34 characters passes the length rule).
-            if (tbAccountName.Text.Length < 3)
+            // Validation errors are written into the text boxes themselves; a message left there
+            // by an earlier click is not taken as a name or key.
+            if (tbPrimaryKey.Text == "need primary key or secondary key") tbPrimaryKey.Text = "";
+            if (tbAccountName.Text.Length < 3 || tbAccountName.Text.StartsWith("account name "))
             {
                 tbAccountName.Text = "account name minimum 3 characters";
             }

@@ -229,7 +229,7 @@ namespace AzurePolicyExplorer
             }
             catch (Exception eGeneral)
             {
-                string foo = eGeneral.Message;
+                tbErrorMessage.Text = eGeneral.Message;
             }
         }
 

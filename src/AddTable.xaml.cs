@@ -169,7 +169,7 @@ namespace AzurePolicyExplorer
             }
             catch (Exception ex)
             {
-                String exxorMsg = ex.Message;
+                this.tbErrorMessage.Text = ex.Message;
             }
         }
 

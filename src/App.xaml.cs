@@ -221,10 +221,14 @@ namespace AzurePolicyExplorer
     {
         public ContainerPolicyData(SharedAccessBlobPolicy policy)
         {
-            //remove the sharedtime logic that we don't need
-            ExpireyDate = policy.SharedAccessExpiryTime.ToString().Substring(0, policy.SharedAccessExpiryTime.ToString().Length - 7);
+            // The signature names the stored policy, so the permissions come from the policy.
+            permissions = SharedAccessBlobPolicy.PermissionsToString(policy.Permissions);
+            //remove the sharedtime logic that we don't need; a policy without expiry shows none
+            if (policy.SharedAccessExpiryTime.HasValue)
+                ExpireyDate = policy.SharedAccessExpiryTime.ToString().Substring(0, policy.SharedAccessExpiryTime.ToString().Length - 7);
         }
 
+        string permissions;
         public string ContainerName { get; set; }
         public string ExpireyDate { get; set; }
         public string Signature { get; set; }
@@ -239,7 +243,7 @@ namespace AzurePolicyExplorer
         
         public void SetRwdl()
         {
-            string input = GetPermissionsFromSignature();
+            string input = permissions;
             if (input.IndexOf('r') > -1)
             {
                 Rwdl = "Read, ";
@@ -347,8 +351,9 @@ namespace AzurePolicyExplorer
                 {
                     writer.Write(input);
                 }
-            } catch (Exception)
+            } catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
           }
     }
@@ -428,8 +433,9 @@ namespace AzurePolicyExplorer
     {
         public TablePolicyData(SharedAccessTablePolicy policy)
         {
-            //remove the sharedtime logic that we don't need
-            ExpireyDate = policy.SharedAccessExpiryTime.ToString().Substring(0, policy.SharedAccessExpiryTime.ToString().Length - 7);
+            //remove the sharedtime logic that we don't need; a policy without expiry shows none
+            if (policy.SharedAccessExpiryTime.HasValue)
+                ExpireyDate = policy.SharedAccessExpiryTime.ToString().Substring(0, policy.SharedAccessExpiryTime.ToString().Length - 7);
         }
 
         public string TableName { get; set; }

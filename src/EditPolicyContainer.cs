@@ -53,11 +53,10 @@ namespace AzurePolicyExplorer
         /// </summary>
         void FillForm()
         {
-            // The signature is built from the entry under policyName in currentPolicies, the same
-            // entry the constructor looked up. It is then read back into the R/W/L/D flags that
-            // tick the check boxes below.
+            // The permissions of the entry the constructor looked up are read into the R/W/L/D
+            // flags that tick the check boxes below. The signature names that stored policy.
             containerPolicyData = new ContainerPolicyData(policy);
-            containerPolicyData.Signature = container.GetSharedAccessSignature(currentPolicies[policyName]);
+            containerPolicyData.Signature = container.GetSharedAccessSignature(null, policyName);
             containerPolicyData.SetRwdl();
             containerPolicyData.ContainerName = container.Name;
             containerPolicyData.Name = policyName;

@@ -571,9 +571,18 @@ namespace AzurePolicyExplorer
                 tableClient = account.CreateCloudTableClient();
                 tableClient.DefaultRequestOptions.MaximumExecutionTime = new TimeSpan(0, 0, 4);
                 #endregion Create client
-                // Fills App.Tables before AddTable opens. This listing is outside any try, so a
-                // network failure propagates from here.
-                GetTables();
+                // Fills App.Tables before AddTable opens. A failed listing shows the error title.
+                try
+                {
+                    GetTables();
+                }
+                catch (Exception ex)
+                {
+                    tbTitle.Text = "No valid combination of account information found";
+                    HideStuff();
+                    string errr = ex.Message;
+                    return;
+                }
                 AddTable at = new AddTable(ad, tableClient, false);
                 at.Show();
                 this.Close();

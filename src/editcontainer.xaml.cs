@@ -16,7 +16,7 @@ namespace AzurePolicyExplorer
     {
         /// <summary>
         /// Window that lists up to five stored access policies of App.CurrentContainer. When ad is
-        /// null, ContainerName is never set, so the Length check below would throw.
+        /// null, ContainerName is never set and no policies are read.
         /// </summary>
         public EditContainer(AccountData ad, CloudBlobClient bc)
         {
@@ -34,7 +34,7 @@ namespace AzurePolicyExplorer
 
             // Policies are read only when a container is selected, which avoids a storage call for
             // an empty name.
-            if (ContainerName.Length > 0)
+            if (!string.IsNullOrEmpty(ContainerName))
             {
                 GetSignatures();
             }
@@ -83,9 +83,9 @@ namespace AzurePolicyExplorer
                 if (policies.Count > 0)
                 {
                     policy0 = new ContainerPolicyData(policies[policyNames[0]]);
-                    // The signature comes from the stored policy itself, so it stays tied to that
-                    // policy and follows any later change to it on the server.
-                    policy0.Signature = container.GetSharedAccessSignature(policies[policyNames[0]]);
+                    // The signature names the stored policy, so it stays tied to that policy and
+                    // follows any later change to it on the server.
+                    policy0.Signature = container.GetSharedAccessSignature(null, policyNames[0]);
                     // SetRwdl must run before Rwdl is read into the permissions column below.
                     policy0.SetRwdl();
                     policy0.ContainerName = ContainerName;
@@ -100,7 +100,7 @@ namespace AzurePolicyExplorer
                 if (policies.Count > 1)
                 {
                     policy1 = new ContainerPolicyData( policies[policyNames[1]]);
-                    policy1.Signature = container.GetSharedAccessSignature(policies[policyNames[1]]);
+                    policy1.Signature = container.GetSharedAccessSignature(null, policyNames[1]);
                     policy1.SetRwdl();
                     policy1.ContainerName = ContainerName;
                     policy1.Name = policyNames[1];
@@ -114,7 +114,7 @@ namespace AzurePolicyExplorer
                 if (policies.Count > 2)
                 {
                     policy2 = new ContainerPolicyData(policies[policyNames[2]]);
-                    policy2.Signature = container.GetSharedAccessSignature(policies[policyNames[2]]);
+                    policy2.Signature = container.GetSharedAccessSignature(null, policyNames[2]);
                     policy2.SetRwdl();
                     policy2.ContainerName = ContainerName;
                     policy2.Name = policyNames[2];
@@ -128,7 +128,7 @@ namespace AzurePolicyExplorer
                 if (policies.Count > 3)
                 {
                     policy3 = new ContainerPolicyData(policies[policyNames[3]]);
-                    policy3.Signature = container.GetSharedAccessSignature(policies[policyNames[3]]);
+                    policy3.Signature = container.GetSharedAccessSignature(null, policyNames[3]);
                     policy3.SetRwdl();
                     policy3.ContainerName = ContainerName;
                     policy3.Name = policyNames[3];
@@ -143,7 +143,7 @@ namespace AzurePolicyExplorer
                 if (policies.Count > 4)
                 {
                     policy4 = new ContainerPolicyData(policies[policyNames[4]]);
-                    policy4.Signature = container.GetSharedAccessSignature(policies[policyNames[4]]);
+                    policy4.Signature = container.GetSharedAccessSignature(null, policyNames[4]);
                     policy4.SetRwdl();
                     policy4.ContainerName = ContainerName;
                     policy4.Name = policyNames[4];
@@ -156,9 +156,9 @@ namespace AzurePolicyExplorer
             }
             catch (Exception ex)
             {
-                // Any storage failure leaves the rows filled so far and the fields set so far. A
-                // failure before line 68 leaves policyNames null.
-                string s = ex.Message;
+                // Any storage failure leaves the rows filled so far and the fields set so far, and
+                // shows the error. A failure before policyNames is read leaves it null.
+                tbErrorLabel.Text = ex.Message;
             }
         }
 

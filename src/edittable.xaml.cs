@@ -30,11 +30,14 @@ namespace AzurePolicyExplorer
 		private DoubleAnimation daFlash;
 
 		/// <summary>
-		/// When ad is null, no table is read and the rows stay empty. Only the label is set.
+		/// When ad is null, no table is read and the rows stay empty. Only the label is set; a
+		/// failed read replaces it with the error.
 		/// </summary>
 		public EditTable(AccountData ad, CloudTableClient tc)
 		{
 			InitializeComponent();
+
+			tbErrorLabel.Text = "Table Policy View";
 
 			if (ad != null)
 			{
@@ -45,8 +48,6 @@ namespace AzurePolicyExplorer
 				
 				GetSignatures();
 			}
-
-			tbErrorLabel.Text = "Table Policy View";
 		}
 
 		private void GetSignatures()
@@ -71,9 +72,10 @@ namespace AzurePolicyExplorer
 				if (array.Length != 0)
 				{
 					policy0 = new TablePolicyData(array[0].Value);
-					// The signature is built from the policy's own settings on this table.
-					policy0.Signature = table.GetSharedAccessSignature(array[0].Value);
-					policy0.GetPermissionsFromSignature(policy0.Signature);
+					// The signature names the stored policy, so revoking or changing it affects the
+					// signature; the permissions come from the policy itself.
+					policy0.Signature = table.GetSharedAccessSignature(null, array[0].Key);
+					policy0.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[0].Value.Permissions));
 
 					policy0.TableName = App.CurrentTable;
 					policy0.PolicyName = array[0].Key;
@@ -89,8 +91,8 @@ namespace AzurePolicyExplorer
 				if (array.Length > 1)
 				{
 					policy1 = new TablePolicyData(array[1].Value);
-					policy1.Signature = table.GetSharedAccessSignature(array[1].Value);
-					policy1.GetPermissionsFromSignature(policy1.Signature);
+					policy1.Signature = table.GetSharedAccessSignature(null, array[1].Key);
+					policy1.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[1].Value.Permissions));
 
 					policy1.TableName = App.CurrentTable;
 					policy1.PolicyName = array[1].Key;
@@ -105,8 +107,8 @@ namespace AzurePolicyExplorer
 				if (array.Length > 2)
 				{
 					policy2 = new TablePolicyData(array[2].Value);
-					policy2.Signature = table.GetSharedAccessSignature(array[2].Value);
-					policy2.GetPermissionsFromSignature(policy2.Signature);
+					policy2.Signature = table.GetSharedAccessSignature(null, array[2].Key);
+					policy2.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[2].Value.Permissions));
 
 					policy2.TableName = App.CurrentTable;
 					policy2.PolicyName = array[2].Key;
@@ -121,8 +123,8 @@ namespace AzurePolicyExplorer
 				if (array.Length > 3)
 				{
 					policy3 = new TablePolicyData(array[3].Value);
-					policy3.Signature = table.GetSharedAccessSignature(array[3].Value);
-					policy3.GetPermissionsFromSignature(policy3.Signature);
+					policy3.Signature = table.GetSharedAccessSignature(null, array[3].Key);
+					policy3.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[3].Value.Permissions));
 
 					policy3.TableName = App.CurrentTable;
 					policy3.PolicyName = array[3].Key;
@@ -137,8 +139,8 @@ namespace AzurePolicyExplorer
 				if (array.Length > 4)
 				{
 					policy4 = new TablePolicyData(array[4].Value);
-					policy4.Signature = table.GetSharedAccessSignature(array[4].Value);
-					policy4.GetPermissionsFromSignature(policy4.Signature);
+					policy4.Signature = table.GetSharedAccessSignature(null, array[4].Key);
+					policy4.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[4].Value.Permissions));
 
 					policy4.TableName = App.CurrentTable;
 					policy4.PolicyName = array[4].Key;
@@ -153,7 +155,7 @@ namespace AzurePolicyExplorer
 			}
 			catch (System.Exception ex)
 			{
-				string test = ex.Message;
+				tbErrorLabel.Text = ex.Message;
 			}
 		}
 

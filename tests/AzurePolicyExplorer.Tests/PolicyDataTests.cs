@@ -27,7 +27,7 @@ namespace AzurePolicyExplorer.Tests
             };
 
             ContainerPolicyData data = new ContainerPolicyData(policy);
-            data.Signature = container.GetSharedAccessSignature(policy);
+            data.Signature = container.GetSharedAccessSignature(null, "logsPrimary");
             data.SetRwdl();
             data.ContainerName = "logs";
             data.Name = "logsPrimary";
@@ -51,8 +51,8 @@ namespace AzurePolicyExplorer.Tests
             };
 
             TablePolicyData data = new TablePolicyData(policy);
-            data.Signature = table.GetSharedAccessSignature(policy);
-            data.GetPermissionsFromSignature(data.Signature);
+            data.Signature = table.GetSharedAccessSignature(null, "ordersPrimary");
+            data.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(policy.Permissions));
             data.TableName = "orders";
             data.PolicyName = "ordersPrimary";
 
@@ -61,6 +61,18 @@ namespace AzurePolicyExplorer.Tests
             Assert.Equal(Expiry.DateTime.ToString(), data.ExpireyDate);
             Assert.Contains("// Policy Name : ordersPrimary", data.ToString());
             Assert.EndsWith("public const string ordersReadWriteUpdateDelete = \"" + data.Signature + "\";\r\n\r\n", data.ToString());
+        }
+
+        [Fact]
+        public void PoliciesWithoutExpiryShowNoExpiry()
+        {
+            ContainerPolicyData container = new ContainerPolicyData(
+                new SharedAccessBlobPolicy { Permissions = SharedAccessBlobPermissions.Read });
+            TablePolicyData table = new TablePolicyData(
+                new SharedAccessTablePolicy { Permissions = SharedAccessTablePermissions.Query });
+
+            Assert.Null(container.ExpireyDate);
+            Assert.Null(table.ExpireyDate);
         }
     }
 }
