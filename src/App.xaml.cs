@@ -274,13 +274,6 @@ namespace AzurePolicyExplorer
             " \r\n// Expires : " + ExpireyDate +
             " \r\npublic const string " + ContainerName + Rwdl.Replace(", ", "") + " = \"" + Signature + "\";\r\n\r\n";
         }
-
-        private string GetPermissionsFromSignature()
-        {
-            string[] parts = Signature.Split('=');
-            return parts[parts.Length - 1];
-
-        }
     }
 
     class StoredData
