@@ -173,10 +173,9 @@ namespace AzurePolicyExplorer
                         account =
                             CloudStorageAccount.Parse(CS);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         tbErrorMessage.Text = "Could not resolve account name with key provided";
-                        string foo = ex.Message;
                         return;
                     }
                     // The client passed to the constructor is replaced here by one built from the

@@ -143,11 +143,10 @@ namespace AzurePolicyExplorer
             {
                 storageAccount = Storage.CloudStorageAccount.Parse(connectionString);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // On a bad connection string the window stays open and only the message is shown.
                 tbErrorMessage.Text = "No valid combination of account information found";
-                string s1 = ex.Message;
                 return;
             }
             Blob.CloudBlobClient bc = storageAccount.CreateCloudBlobClient();

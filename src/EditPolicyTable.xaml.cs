@@ -130,11 +130,10 @@ namespace AzurePolicyExplorer
             {
                 storageAccount = Storage.CloudStorageAccount.Parse(connectionString);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // On a bad connection string the window stays open and only the message is shown.
                 tbErrorMessage.Text = "No valid combination of account information found";
-                string s1 = ex.Message;
                 return;
             }
             Table.CloudTableClient ctc = storageAccount.CreateCloudTableClient();
@@ -159,9 +158,8 @@ namespace AzurePolicyExplorer
                     // carries on.
                     permissions.SharedAccessPolicies.Remove(policy.Key);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string s = ex.Message;
                 }
             }
 

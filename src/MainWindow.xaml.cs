@@ -189,11 +189,10 @@ namespace AzurePolicyExplorer
                 {
                     account = CloudStorageAccount.Parse(storageConnectionString);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     tbTitle.Text = "No valid combination of account information found";
                     HideStuff();
-                    string errr = ex.Message;
                     return;
                 }
 
@@ -267,9 +266,8 @@ namespace AzurePolicyExplorer
                     containerNames = containers.OrderBy(container => container.Name).Select(container => container.Name).ToList();
                     FillContainers();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string errx = ex.Message;
                     tbTitle.Text = "No valid combination of account information found";
                     HideStuff();
                     App.CurrentContainer = "";
@@ -417,9 +415,8 @@ namespace AzurePolicyExplorer
                     tableNames = tables.OrderBy(table => table.Name).Select(table => table.Name).ToList();
                     FillTables();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string errx = ex.Message;
                     tbTitle.Text = "No valid combination of account information found";
                     HideStuff();
                     App.CurrentTable = "";
@@ -506,7 +503,6 @@ namespace AzurePolicyExplorer
         /// </summary>
         private void sbSelectedTable_Completed(object sender, EventArgs e)
         {
-            string fin = App.CurrentTable;
             #region Get account info
             ad = App.AccountsData.First(x => x.Name == App.CurrentAccount);
             string acc = ad.Name;
@@ -519,11 +515,10 @@ namespace AzurePolicyExplorer
             {
                 account = CloudStorageAccount.Parse(storageConnectionString);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 tbTitle.Text = "No valid combination of account information found";
                 HideStuff();
-                string errr = ex.Message;
                 return;
             }
 
@@ -560,11 +555,10 @@ namespace AzurePolicyExplorer
                 {
                     account = CloudStorageAccount.Parse(storageConnectionString);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     tbTitle.Text = "No valid combination of account information found";
                     HideStuff();
-                    string errr = ex.Message;
                     return;
                 }
 
@@ -576,11 +570,10 @@ namespace AzurePolicyExplorer
                 {
                     GetTables();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     tbTitle.Text = "No valid combination of account information found";
                     HideStuff();
-                    string errr = ex.Message;
                     return;
                 }
                 AddTable at = new AddTable(ad, tableClient, false);
