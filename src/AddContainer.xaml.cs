@@ -91,7 +91,7 @@ namespace AzurePolicyExplorer
         /// </summary>
         private void FillMinutesCombo(ComboBox sender)
         {
-            sender.Items.Add(0.ToString());
+            sender.Items.Add("0");
             for (int i = 15; i < 60; i++)
                 sender.Items.Add(i.ToString());
             sender.SelectedIndex = 0;
@@ -191,7 +191,7 @@ namespace AzurePolicyExplorer
                         // reuse a name. Edit mode deliberately targets an existing container.
                         containerNames = (from cont in containers
                                           orderby cont.Name
-                                          select cont.Name).ToList<string>();
+                                          select cont.Name).ToList();
 
                         if (containerNames.Contains(ContainerName))
                         {

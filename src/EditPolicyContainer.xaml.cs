@@ -205,7 +205,7 @@ namespace AzurePolicyExplorer
         /// </summary>
         string CheckName(string name)
         {
-            List<string> names = currentPolicies.Where<KeyValuePair<string, Blob.SharedAccessBlobPolicy>>((item) => item.Key != policyName).Select<KeyValuePair<string, Blob.SharedAccessBlobPolicy>, string>((item) => item.Key).ToList<string>();
+            List<string> names = currentPolicies.Where(item => item.Key != policyName).Select(item => item.Key).ToList();
             if (names.Contains(name))
                 name += "1";
             return name;

@@ -179,7 +179,7 @@ namespace AzurePolicyExplorer
         /// </summary>
         string CheckName(string name)
         {
-            List<string> names = currentPolicies.Where<KeyValuePair<string, Table.SharedAccessTablePolicy>>((item) => item.Key != policy.Key).Select<KeyValuePair<string, Table.SharedAccessTablePolicy>, string>((item) => item.Key).ToList<string>();
+            List<string> names = currentPolicies.Where(item => item.Key != policy.Key).Select(item => item.Key).ToList();
             if (names.Contains(name))
                 name += "1";
             return name;
