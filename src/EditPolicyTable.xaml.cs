@@ -187,28 +187,28 @@ namespace AzurePolicyExplorer
 
         KeyValuePair<string, Table.SharedAccessTablePolicy> SetPolicy()
         {
-            Table.SharedAccessTablePolicy sabp;
+            Table.SharedAccessTablePolicy satp;
             // All five offsets at zero, or no permission ticked, gives the empty pair ("", null).
             if ((comboAddYears.SelectedIndex == 0 && comboAddMonths.SelectedIndex == 0 && comboAddDays.SelectedIndex == 0 && comboAddHours.SelectedIndex == 0 && comboAddMinutes.SelectedIndex == 0)
                 || (checkRead.IsChecked == false && checkWrite.IsChecked == false && checkDelete.IsChecked == false && checkUpdate.IsChecked == false))
                 return new KeyValuePair<string, Table.SharedAccessTablePolicy>("", null);
 
 
-            sabp = new Table.SharedAccessTablePolicy();
+            satp = new Table.SharedAccessTablePolicy();
             // The offsets are added to the current UTC time in order: years, months, days, hours,
             // then minutes.
-            sabp.SharedAccessExpiryTime = DateTime.UtcNow.AddYears(Convert.ToInt32(comboAddYears.Text)).AddMonths(Convert.ToInt32(comboAddMonths.Text)).AddDays(Convert.ToInt32(comboAddDays.Text)).AddHours(Convert.ToInt32(comboAddHours.Text)).AddMinutes(Convert.ToInt32(comboAddMinutes.Text));
+            satp.SharedAccessExpiryTime = DateTime.UtcNow.AddYears(Convert.ToInt32(comboAddYears.Text)).AddMonths(Convert.ToInt32(comboAddMonths.Text)).AddDays(Convert.ToInt32(comboAddDays.Text)).AddHours(Convert.ToInt32(comboAddHours.Text)).AddMinutes(Convert.ToInt32(comboAddMinutes.Text));
             if (checkRead.IsChecked == true)
-                sabp.Permissions |= Table.SharedAccessTablePermissions.Query;
+                satp.Permissions |= Table.SharedAccessTablePermissions.Query;
             if (checkWrite.IsChecked == true)
-                sabp.Permissions |= Table.SharedAccessTablePermissions.Add;
+                satp.Permissions |= Table.SharedAccessTablePermissions.Add;
             if (checkUpdate.IsChecked == true)
-                sabp.Permissions |= Table.SharedAccessTablePermissions.Update;
+                satp.Permissions |= Table.SharedAccessTablePermissions.Update;
             if (checkDelete.IsChecked == true)
-                sabp.Permissions |= Table.SharedAccessTablePermissions.Delete;
+                satp.Permissions |= Table.SharedAccessTablePermissions.Delete;
 
             // The name is returned unchecked here. The save handler passes it through CheckName.
-            return new KeyValuePair<string, Table.SharedAccessTablePolicy>(tbNewName.Text, sabp);
+            return new KeyValuePair<string, Table.SharedAccessTablePolicy>(tbNewName.Text, satp);
         }
 
         #endregion
