@@ -426,11 +426,14 @@ namespace AzurePolicyExplorer
     {
         public TablePolicyData(SharedAccessTablePolicy policy)
         {
+            // The signature names the stored policy, so the permissions come from the policy.
+            permissions = SharedAccessTablePolicy.PermissionsToString(policy.Permissions);
             //remove the sharedtime logic that we don't need; a policy without expiry shows none
             if (policy.SharedAccessExpiryTime.HasValue)
                 ExpireyDate = policy.SharedAccessExpiryTime.ToString().Substring(0, policy.SharedAccessExpiryTime.ToString().Length - 7);
         }
 
+        string permissions;
         public string TableName { get; set; }
         public string ExpireyDate { get; set; }
         public string Signature { get; set; }
@@ -442,8 +445,9 @@ namespace AzurePolicyExplorer
         public bool U { get; set; }
         public bool D { get; set; }
         public string Raud { get; set; }
-        private void SetRaud(string input)
+        public void SetRaud()
         {
+            string input = permissions;
             if (input.IndexOf('r') > -1)
             {
                 Raud = "Read, ";
@@ -473,11 +477,6 @@ namespace AzurePolicyExplorer
             " \r\n// Permissions : " + Raud +
             " \r\n// Expires : " + ExpireyDate +
             " \r\npublic const string " + TableName + Raud.Replace(", ", "") + " = \"" + Signature + "\";\r\n\r\n";
-        }
-        public void GetPermissionsFromSignature(string input)
-        {
-            string[] parts = input.Split('=');
-            SetRaud(parts[parts.Length - 1]);
         }
     }
 

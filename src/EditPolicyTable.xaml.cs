@@ -53,11 +53,9 @@ namespace AzurePolicyExplorer
             tbNewName.Text = policy.Key;
             TablePolicyData data = new TablePolicyData(policy.Value);
             tbExpirey.Text = data.ExpireyDate;
-            // Permissions are read back from a signature generated for the stored policy, not from
-            // the policy object. The Add flag ticks the check box named checkWrite, whose label is
-            // "Add".
-            data.Signature = table.GetSharedAccessSignature(policy.Value);
-            data.GetPermissionsFromSignature(data.Signature);
+            // Permissions are read from the stored policy. The Add flag ticks the check box named
+            // checkWrite, whose label is "Add".
+            data.SetRaud();
             tbPermissions.Text = data.Raud;
             if (data.R)
                 checkRead.IsChecked = true;

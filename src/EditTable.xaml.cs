@@ -75,7 +75,7 @@ namespace AzurePolicyExplorer
 					// The signature names the stored policy, so revoking or changing it affects the
 					// signature; the permissions come from the policy itself.
 					policy0.Signature = table.GetSharedAccessSignature(null, array[0].Key);
-					policy0.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[0].Value.Permissions));
+					policy0.SetRaud();
 
 					policy0.TableName = App.CurrentTable;
 					policy0.PolicyName = array[0].Key;
@@ -92,7 +92,7 @@ namespace AzurePolicyExplorer
 				{
 					policy1 = new TablePolicyData(array[1].Value);
 					policy1.Signature = table.GetSharedAccessSignature(null, array[1].Key);
-					policy1.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[1].Value.Permissions));
+					policy1.SetRaud();
 
 					policy1.TableName = App.CurrentTable;
 					policy1.PolicyName = array[1].Key;
@@ -108,7 +108,7 @@ namespace AzurePolicyExplorer
 				{
 					policy2 = new TablePolicyData(array[2].Value);
 					policy2.Signature = table.GetSharedAccessSignature(null, array[2].Key);
-					policy2.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[2].Value.Permissions));
+					policy2.SetRaud();
 
 					policy2.TableName = App.CurrentTable;
 					policy2.PolicyName = array[2].Key;
@@ -124,7 +124,7 @@ namespace AzurePolicyExplorer
 				{
 					policy3 = new TablePolicyData(array[3].Value);
 					policy3.Signature = table.GetSharedAccessSignature(null, array[3].Key);
-					policy3.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[3].Value.Permissions));
+					policy3.SetRaud();
 
 					policy3.TableName = App.CurrentTable;
 					policy3.PolicyName = array[3].Key;
@@ -140,7 +140,7 @@ namespace AzurePolicyExplorer
 				{
 					policy4 = new TablePolicyData(array[4].Value);
 					policy4.Signature = table.GetSharedAccessSignature(null, array[4].Key);
-					policy4.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(array[4].Value.Permissions));
+					policy4.SetRaud();
 
 					policy4.TableName = App.CurrentTable;
 					policy4.PolicyName = array[4].Key;

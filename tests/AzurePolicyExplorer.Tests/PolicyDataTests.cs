@@ -52,7 +52,7 @@ namespace AzurePolicyExplorer.Tests
 
             TablePolicyData data = new TablePolicyData(policy);
             data.Signature = table.GetSharedAccessSignature(null, "ordersPrimary");
-            data.GetPermissionsFromSignature(SharedAccessTablePolicy.PermissionsToString(policy.Permissions));
+            data.SetRaud();
             data.TableName = "orders";
             data.PolicyName = "ordersPrimary";
 
