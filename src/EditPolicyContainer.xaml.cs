@@ -54,9 +54,8 @@ namespace AzurePolicyExplorer
         void FillForm()
         {
             // The permissions of the entry the constructor looked up are read into the R/W/L/D
-            // flags that tick the check boxes below. The signature names that stored policy.
+            // flags that tick the check boxes below.
             containerPolicyData = new ContainerPolicyData(policy);
-            containerPolicyData.Signature = container.GetSharedAccessSignature(null, policyName);
             containerPolicyData.SetRwdl();
             containerPolicyData.ContainerName = container.Name;
             containerPolicyData.Name = policyName;
